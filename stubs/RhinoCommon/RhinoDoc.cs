@@ -241,7 +241,7 @@ namespace Rhino.DocObjects
 
         private static Material CreateDefaultMaterial()
         {
-            DefaultMaterialModel.AllMaterials.AddMaterial(new Material());
+            DefaultMaterialModel.AllMaterials.AddMaterial(new Material { Name = "Default" });
             Material material = DefaultMaterialModel.AllMaterials.FindIndex(0);
             material.Index = -1;
             return material;
