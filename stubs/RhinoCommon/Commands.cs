@@ -9,15 +9,12 @@ namespace Rhino.Commands
     public enum Result
     {
         Success = 0,
-        Cancel = 1,
-        Nothing = 2,
         Failure = 3,
     }
 
     public enum RunMode
     {
         Interactive = 0,
-        Scripted = 1,
     }
 
     public abstract class Command

@@ -129,7 +129,7 @@ namespace Rhino.StandIn
                 {
                     "Visible" or "Enabled" => true,
                     "SelectedIndex" => -1,
-                    _ => method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null,
+                    _ => Default(method.ReturnType),
                 };
             }
 
@@ -154,9 +154,11 @@ namespace Rhino.StandIn
                     ((Action)args[0])();
                     return null;
                 default:
-                    return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+                    return Default(method.ReturnType);
             }
         }
+
+        private static object Default(Type type) => type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
 
         private void Tick()
         {

@@ -8,7 +8,6 @@ namespace Rhino.PlugIns
 {
     public enum PlugInLoadTime
     {
-        Disabled = 0,
         AtStartup = 1,
         WhenNeeded = 2,
     }

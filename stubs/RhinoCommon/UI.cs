@@ -11,37 +11,29 @@ namespace Rhino.UI
     public enum PanelType
     {
         PerDoc = 0,
-        System = 1,
     }
 
     public enum ShowPanelReason
     {
         Show = 0,
-        ShowOnDeactivate = 1,
     }
 
     public enum ShowMessageButton
     {
         OK = 0,
-        OKCancel = 1,
-        YesNoCancel = 3,
         YesNo = 4,
     }
 
     public enum ShowMessageIcon
     {
-        None = 0,
         Error = 16,
         Question = 32,
-        Warning = 48,
-        Information = 64,
     }
 
     public enum ShowMessageResult
     {
         None = 0,
         OK = 1,
-        Cancel = 2,
         Yes = 6,
         No = 7,
     }
@@ -57,7 +49,7 @@ namespace Rhino.UI
 
     public static class Panels
     {
-        private static readonly Dictionary<Guid, (Type Type, PanelType Kind)> Registered = new Dictionary<Guid, (Type, PanelType)>();
+        private static readonly Dictionary<Guid, Type> Registered = new Dictionary<Guid, Type>();
         private static readonly Dictionary<(Guid, uint), object> Instances = new Dictionary<(Guid, uint), object>();
 
         /// <summary>Registers a panel class; as in Rhino, the icon must be among the assembly's resources.</summary>
@@ -71,7 +63,7 @@ namespace Rhino.UI
                 }
             }
 
-            Registered[panelType.GUID] = (panelType, panelKind);
+            Registered[panelType.GUID] = panelType;
         }
 
         public static bool IsPanelVisible(Guid panelId) =>
@@ -79,7 +71,7 @@ namespace Rhino.UI
 
         /// <summary>
         /// Shows the panel for the active document, creating it with the document's serial number
-        /// the first time (one instance per document for PerDoc panels).
+        /// the first time: one instance per document, as for PerDoc panels.
         /// </summary>
         public static void OpenPanel(Guid panelId)
         {
@@ -87,7 +79,7 @@ namespace Rhino.UI
             (Guid, uint) key = Key(panelId, doc);
             if (!Instances.TryGetValue(key, out object panel))
             {
-                Instances[key] = panel = Activator.CreateInstance(Registered[panelId].Type, key.Item2);
+                Instances[key] = panel = Activator.CreateInstance(Registered[panelId], doc.RuntimeSerialNumber);
             }
 
             (panel as IPanel)?.PanelShown(doc.RuntimeSerialNumber, ShowPanelReason.Show);
@@ -109,16 +101,14 @@ namespace Rhino.UI
             Registered.Clear();
         }
 
-        private static (Guid, uint) Key(Guid panelId, RhinoDoc doc) =>
-            (panelId, Registered.TryGetValue(panelId, out var entry) && entry.Kind == PanelType.PerDoc ? doc.RuntimeSerialNumber : 0u);
+        private static (Guid, uint) Key(Guid panelId, RhinoDoc doc) => (panelId, doc.RuntimeSerialNumber);
     }
 
     public static class Dialogs
     {
         public static ShowMessageResult ShowMessage(string message, string title, ShowMessageButton buttons, ShowMessageIcon icon)
         {
-            MessageBoxType type = icon == ShowMessageIcon.None ? MessageBoxType.Information : Enum.Parse<MessageBoxType>(icon.ToString());
-            DialogResult result = MessageBox.Show(message, title, Enum.Parse<MessageBoxButtons>(buttons.ToString()), type);
+            DialogResult result = MessageBox.Show(message, title, Enum.Parse<MessageBoxButtons>(buttons.ToString()), Enum.Parse<MessageBoxType>(icon.ToString()));
             return Enum.TryParse(result.ToString(), true, out ShowMessageResult answer) ? answer : ShowMessageResult.None;
         }
     }
