@@ -57,7 +57,7 @@ namespace Rhino
         public static RhinoDoc Open(string filePath, out bool wasAlreadyOpen)
         {
             wasAlreadyOpen = false;
-            File3dm model = File3dm.Read(filePath);
+            File3dm model = System.IO.File.Exists(filePath) ? File3dm.Read(filePath) : null;
             if (model == null)
             {
                 return null;
