@@ -125,7 +125,7 @@ namespace Resin3Calculator.Tests
             Assert.Equal("3:1", settings.DefaultMixRatio.ToString());
             Assert.Equal(new[] { VolumeUnit.CubicCentimeters, VolumeUnit.Liters }, settings.VisibleUnits.OrderBy(u => u));
             Assert.False(settings.AutoUpdate);
-            Assert.Contains("Volume\ncm³:  100.000 cm³\nL:  0.100 L\nMaterial data", Text(panel).Replace(System.Environment.NewLine, "\n"));
+            Assert.Contains("Volume\ncm³:  100.000 cm³\nL:  0.100 L\nMaterial data", Lines(panel));
 
             HeadlessPlatform.DialogShown = dialog =>
             {

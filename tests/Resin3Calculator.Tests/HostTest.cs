@@ -57,6 +57,9 @@ namespace Resin3Calculator.Tests
 
         protected static string Text(Control control) => HeadlessPlatform.Render(control);
 
+        /// <summary>The rendering with \n between its lines, to compare several lines at once.</summary>
+        protected static string Lines(Control control) => Text(control).Replace(System.Environment.NewLine, "\n");
+
         /// <summary>The control of type T in the layout row whose caption is <paramref name="caption"/>.</summary>
         protected static T Beside<T>(Control root, string caption) where T : Control =>
             ((Container)root).Children.OfType<TableLayout>().SelectMany(t => t.Rows)

@@ -189,7 +189,5 @@ namespace Resin3Calculator.Tests
 
         private static double Row(Control panel, string unit) =>
             double.Parse(Lines(panel).Split('\n').First(l => l.StartsWith(unit + ":")).Split("  ")[1].Split(' ')[0]);
-
-        private static string Lines(Control panel) => Text(panel).Replace(Environment.NewLine, "\n");
     }
 }
