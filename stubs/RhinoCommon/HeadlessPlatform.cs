@@ -77,7 +77,7 @@ namespace Rhino.StandIn
                 case TextControl text:
                     return new[] { text.Text ?? string.Empty };
                 case NumericStepper stepper:
-                    return new[] { stepper.Value.ToString("F" + stepper.DecimalPlaces, CultureInfo.CurrentCulture) };
+                    return new[] { stepper.Value.ToString("0." + new string('0', stepper.DecimalPlaces) + new string('#', Math.Max(0, stepper.MaximumDecimalPlaces - stepper.DecimalPlaces)), CultureInfo.CurrentCulture) };
                 case Slider slider:
                     return new[] { slider.Value.ToString(CultureInfo.CurrentCulture) };
                 case DropDown dropDown:
@@ -107,11 +107,10 @@ namespace Rhino.StandIn
             if (name.StartsWith("set_") && args.Length == 1)
             {
                 string property = name.Substring(4);
-                bool changed = !_values.TryGetValue(property, out object old) || !Equals(old, args[0]);
-                _values[property] = args[0];
-                if (changed)
+                Set(property, property == "Value" && Widget is NumericStepper ? Math.Round((double)args[0], StepperPlaces) : args[0]);
+                if (property.EndsWith("DecimalPlaces") && _values.TryGetValue("Value", out object value))
                 {
-                    Callback("On" + property + "Changed");
+                    Set("Value", Math.Round((double)value, StepperPlaces));
                 }
 
                 return null;
@@ -155,6 +154,19 @@ namespace Rhino.StandIn
                     return null;
                 default:
                     return Default(method.ReturnType);
+            }
+        }
+
+        /// <summary>A stepper's value is rounded to the larger of its DecimalPlaces and MaximumDecimalPlaces, as on Eto's platforms.</summary>
+        private int StepperPlaces => Math.Max((int)_values.GetValueOrDefault("DecimalPlaces", 0), (int)_values.GetValueOrDefault("MaximumDecimalPlaces", 0));
+
+        private void Set(string property, object value)
+        {
+            bool changed = !_values.TryGetValue(property, out object old) || !Equals(old, value);
+            _values[property] = value;
+            if (changed)
+            {
+                Callback("On" + property + "Changed");
             }
         }
 
