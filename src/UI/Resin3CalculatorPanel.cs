@@ -90,6 +90,7 @@ namespace Resin3Calculator.UI
                 MaxValue = 10.0,
                 Increment = 0.01,
                 DecimalPlaces = 3,
+                MaximumDecimalPlaces = 3,
                 Width = 80
             };
             _hardenerDensityStepper = new NumericStepper
@@ -98,6 +99,7 @@ namespace Resin3Calculator.UI
                 MaxValue = 10.0,
                 Increment = 0.01,
                 DecimalPlaces = 3,
+                MaximumDecimalPlaces = 3,
                 Width = 80
             };
             _profileDropDown = new DropDown();
@@ -193,7 +195,8 @@ namespace Resin3Calculator.UI
             Localize(t => _autoUpdateCheckBox.Text = t, "check.autoupdate");
 
             // This overrides the 3 decimal places set in the constructor with the user's setting.
-            // OpenOptionsDialog reapplies it after the settings change.
+            // OpenOptionsDialog reapplies it after the settings change. The densities themselves
+            // keep the 3 decimals of MaximumDecimalPlaces, so a setting of 0–2 does not round them.
             _resinDensityStepper.DecimalPlaces = _hardenerDensityStepper.DecimalPlaces =
                 Resin3CalculatorPlugin.Instance.CalculatorSettings.DecimalPlaces;
 

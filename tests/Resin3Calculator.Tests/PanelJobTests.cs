@@ -185,6 +185,18 @@ namespace Resin3Calculator.Tests
             resin.Value = 0;
             Assert.Contains("Weight A (resin):  80.67 g", Text(panel));
             Assert.Equal(1.1, Plugin.CalculatorSettings.ResinDensity);
+
+            // No output decimals round the densities, neither those stored nor those typed.
+            HeadlessPlatform.DialogShown = dialog =>
+            {
+                Beside<NumericStepper>(dialog, "Decimal places:").Value = 0;
+                ButtonOf(dialog, "OK").PerformClick();
+            };
+            ButtonOf(panel, "Options").PerformClick();
+            resin.Value = 1.15;
+            Assert.Equal(1.15, Plugin.CalculatorSettings.ResinDensity);
+            Assert.Equal(1.1, Plugin.CalculatorSettings.HardenerDensity);
+            Assert.Contains("Resin density (g/cm³):  1.15", Text(panel));
         }
 
         private static double Row(Control panel, string unit) =>
