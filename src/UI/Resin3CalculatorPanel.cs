@@ -195,8 +195,8 @@ namespace Resin3Calculator.UI
             Localize(t => _autoUpdateCheckBox.Text = t, "check.autoupdate");
 
             // This overrides the 3 decimal places set in the constructor with the user's setting.
-            // OpenOptionsDialog reapplies it after the settings change. The densities themselves
-            // keep the 3 decimals of MaximumDecimalPlaces, so a setting of 0–2 does not round them.
+            // OpenOptionsDialog reapplies it after the settings change.
+            // The densities keep the 3 decimals of MaximumDecimalPlaces; a setting of 0–2 does not round them.
             _resinDensityStepper.DecimalPlaces = _hardenerDensityStepper.DecimalPlaces =
                 Resin3CalculatorPlugin.Instance.CalculatorSettings.DecimalPlaces;
 
