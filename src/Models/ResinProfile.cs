@@ -104,14 +104,14 @@ namespace Resin3Calculator.Models
 
             // The two parts are checked for positivity here so the MixRatio constructor does not
             // throw.
-            if (!double.TryParse(fields[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double parts1)
-                || !double.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out double parts2)
-                || parts1 <= 0 || parts2 <= 0)
+            if (!double.TryParse(fields[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double partsA)
+                || !double.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out double partsB)
+                || partsA <= 0 || partsB <= 0)
             {
                 return false;
             }
 
-            profile = new ResinProfile(name, resinDensity, hardenerDensity, new MixRatio(parts1, parts2));
+            profile = new ResinProfile(name, resinDensity, hardenerDensity, new MixRatio(partsA, partsB));
             return true;
         }
 
