@@ -136,13 +136,13 @@ namespace Resin3Calculator.ViewModels
             {
                 // Zero or negative input keeps the previous density. SetField then sees no change
                 // and returns, so nothing is persisted or recomputed.
-                double clamped = value <= 0 ? _resinDensity : value;
-                if (!SetField(ref _resinDensity, clamped))
+                double density = value <= 0 ? _resinDensity : value;
+                if (!SetField(ref _resinDensity, density))
                 {
                     return;
                 }
 
-                _settings.ResinDensity = clamped;
+                _settings.ResinDensity = density;
                 RecomputeResinAmounts();
             }
         }
@@ -153,13 +153,13 @@ namespace Resin3Calculator.ViewModels
             set
             {
                 // Same rule as ResinDensity: a density of zero or less is ignored.
-                double clamped = value <= 0 ? _hardenerDensity : value;
-                if (!SetField(ref _hardenerDensity, clamped))
+                double density = value <= 0 ? _hardenerDensity : value;
+                if (!SetField(ref _hardenerDensity, density))
                 {
                     return;
                 }
 
-                _settings.HardenerDensity = clamped;
+                _settings.HardenerDensity = density;
                 RecomputeResinAmounts();
             }
         }
