@@ -128,7 +128,7 @@ namespace Resin3Calculator.Settings
         /// <summary>Returns the user’s saved profiles.</summary>
         public IReadOnlyList<ResinProfile> GetMaterialProfiles()
         {
-            string[] raws = _settings.GetStringList(KeyMaterialProfiles, System.Array.Empty<string>());
+            string[] raws = _settings.GetStringList(KeyMaterialProfiles, Array.Empty<string>());
             List<ResinProfile> profiles = new List<ResinProfile>();
             foreach (string raw in raws)
             {
